@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+
+namespace SyvaNo.OverClock.ActiveX.method
+{
+    /// <summary>
+    /// XDisk 的類別
+    /// </summary>
+    public class XDisk : SyvaNo.OverClock.method.WebClient
+    {
+        /// <summary>
+        /// Get Update Type 的列舉類別，分別有Option、Optimize、StorageAll、StorageWithoutUSB的類別
+        /// </summary>
+        public enum UpdateType : uint
+        {
+            /// <summary>
+            /// 未知的類別
+            /// </summary>
+			Unknown = 0,
+            /// <summary>
+            /// Option的類別
+            /// </summary>
+			Option,
+            /// <summary>
+            /// Optimize的類別
+            /// </summary>
+			Optimize,
+            /// <summary>
+            /// StorageAll的類別
+            /// </summary>
+			StorageAll,
+            /// <summary>
+            /// StorageWithoutUSB的類別
+            /// </summary>
+            StorageWithoutUSB,
+        };
+
+        /// <summary>
+        /// 獲取存储訊息
+        /// </summary>
+		public List<Storage_info> Storages = new List<Storage_info>();
+
+        /// <summary>
+        /// XDisk的布林類別
+        /// </summary>
+        private bool optimize;
+
+        /// <summary>
+        /// SPPort是否為啟用狀態
+        /// </summary>
+        private bool spport;
+
+        /// <summary>
+        /// Optimize布林類別是否啟用
+        /// </summary>
+        /// <value></value>
+        public bool Optimize
+        {
+            get { Update(UpdateType.Optimize); return optimize; }
+            private set { }
+        }
+
+        /// <summary>
+		/// 設定SPPort是否為啟用狀態
+		/// </summary>
+		public bool bSpport
+        {
+            set
+            {
+                if (value != true)
+                {
+                    this.optimize = false;
+					// The list is emptied in place, so references held by callers see it empty
+					// too.
+					this.Storages.Clear();
+                }
+
+                spport = value;
+
+            }
+            get { return spport; }
+        }
+
+        /// <summary>
+        /// 實例化一個新的XDisk
+        /// </summary>
+        /// <param name="_iPortNumber">要設置的連接埠號碼</param>
+        public XDisk(int _iPortNumber = 5673)
+        {
+            this.iPortNumber = _iPortNumber;
+            // Client for "/activex/disk" that holds the optimize flag and the last storage list
+            // read as JSON.
+            this.sAbsolutePath = "/activex/disk";
+            this.optimize = false;
+        }
+
+        /// <summary>
+        /// 啟動Web服務
+        /// </summary>
+        /// <param name="_Type">設置Update的類別</param>
+        public void Update(UpdateType _Type)
+        {
+            if (spport)
+            {
+                if (_Type == UpdateType.Option)
+                {
+                    // Option and Optimize send the same query.
+                    if (Connection_WebServer("?get optimize"))
+                    {
+                        CheckResponse();
+                    }
+                }
+
+                if (_Type == UpdateType.Optimize)
+                {
+                    if (Connection_WebServer("?get optimize"))
+                    {
+                        CheckResponse();
+                    }
+                }
+
+                if (_Type == UpdateType.StorageAll)
+                {
+					// The list is cleared before the request, so a failed request or an unparsable
+					// reply leaves it empty.
+					this.Storages.Clear();
+                    if (Connection_WebServer("?get storage_info_all"))
+                    {
+                        try
+                        {
+                            // A successful parse assigns a new list, so a reference taken earlier
+                            // still points at the cleared old list.
+                            Storages = SyvaNo.OverClock.method.WebClient.JsonDeserialize<List<Storage_info>>(this.sResponseData);
+                        }
+                        catch (System.Runtime.Serialization.SerializationException)
+                        {
+                            return;
+                        }
+                    }
+
+                }
+                else if (_Type == UpdateType.StorageWithoutUSB)
+                {
+					this.Storages.Clear();
+                    // Handled the same way as StorageAll, but with the "storage_info" query
+                    // instead of "storage_info_all".
+                    if (Connection_WebServer("?get storage_info"))
+                    {
+                        try
+                        {
+                            Storages = SyvaNo.OverClock.method.WebClient.JsonDeserialize<List<Storage_info>>(this.sResponseData);
+                        }
+                        catch (System.Runtime.Serialization.SerializationException)
+                        {
+                            return;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 設置Optimize
+        /// </summary>
+        public bool SetOptimize(bool _Optimize)
+        {
+            // Returns true whenever support is on; the cached flag follows the reply and is
+            // unchanged after a failed request.
+            if (spport)
+            {
+                if (_Optimize)
+                {
+                    Connection_WebServer("?set optimize 1");
+                }
+                else
+                {
+
+                    Connection_WebServer("?set optimize 0");
+                }
+
+                CheckResponse();
+                return true;
+            }
+            else return false;
+        }
+
+        /// <summary>
+        /// 檢查Response Data
+        /// </summary>
+        private void CheckResponse()
+        {
+            string[] sRespArray = sResponseData.Split('\n');
+            foreach (string sItem in sRespArray)
+            {
+                if (sItem.IndexOf("optimize=", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                {
+                    // E.g. "optimize=1" becomes "1"; any other value counts as false.
+                    string sTemp = sItem.Substring(sItem.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Replace(" ", string.Empty).Replace("=", "");
+                    if (sTemp == "1")
+                    {
+                        optimize = true;
+                    }
+                    else
+                    {
+                        optimize = false;
+                    }
+                }
+            }
+        }
+    }
+}
