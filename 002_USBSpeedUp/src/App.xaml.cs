@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Collections.Generic;
 using SyvaNo.OverClock.ActiveX;
+using method = SyvaNo.OverClock.ActiveX.method;
 
 namespace USB_Speed_Up
 {

@@ -64,7 +64,7 @@ namespace USB_Speed_Up
 
             // Tray, timer, hook and monitor setup happen only without a startup error. Otherwise
             // Window_Loaded reports the error and closes.
-            if ((App.ErrorCode.PELRAVEL_ERR_NULL == App.iStartupError))
+            if ((App.ErrorCode.PELRAVEL_ERR_NOTHING == App.iStartupError))
             {
                 SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 
@@ -475,7 +475,7 @@ namespace USB_Speed_Up
             DisplayChangeUpdateUISize();
 
             // Process for startup error.
-            if ((App.ErrorCode.PELRAVEL_ERR_NULL != App.iStartupError))
+            if ((App.ErrorCode.PELRAVEL_ERR_NOTHING != App.iStartupError))
             {
                 if (App.ErrorCode.PELRAVEL_ERR_LANG_NOT_FIND == App.iStartupError)
                 {
