@@ -388,7 +388,8 @@ namespace SyvaNo.OverClock.ActiveX.method
 			string []sRespArray = sResponseData.Split('\n');
 			foreach (string sItem in sRespArray)
 			{
-				if (sItem.IndexOf("boost=", StringComparison.InvariantCultureIgnoreCase) >= 0)
+				// Only a line that starts with "boost=" is boost's, since "cpu_perf_boost=" holds it too.
+				if (sItem.IndexOf("boost=", StringComparison.InvariantCultureIgnoreCase) == 0)
 				{
 					string sTemp = sItem.Substring(sItem.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Replace(" ", string.Empty).Replace("=", "");
         			// Any value other than exactly "1" counts as false.

@@ -12,7 +12,7 @@ namespace SyvaNo.OverClock.ActiveX.method
         /// <summary>
         /// Get Update Type 的列舉類別，分別有Option的類別
         /// </summary>
-		private enum UpdateType : uint
+		public enum UpdateType : uint
         {
             /// <summary>
             /// 未知的類別
@@ -73,7 +73,7 @@ namespace SyvaNo.OverClock.ActiveX.method
         /// 啟動Web服務
         /// </summary>
         /// <param name="_Type">設置Update的類別</param>
-        private void Update(UpdateType _Type)
+        public void Update(UpdateType _Type)
 		{
 			// With support off, no request is sent and the states stay as they are.
 			if (spport)
