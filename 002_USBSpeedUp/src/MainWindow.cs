@@ -174,6 +174,8 @@ namespace USB_Speed_Up
                     {
                         tempUSBStorageInfo.RemoveAt(i);
                         Cv_Application_Childs.Children.RemoveAt(i);
+                        // The next row has moved up to i: look at it again.
+                        i--;
                     }
                 }
 
@@ -691,8 +693,9 @@ namespace USB_Speed_Up
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            // This applies the same monitor rule as the tray Exit item.
-            if (!App.ActiveXObj.USB.Optimize)
+            // This applies the same monitor rule as the tray Exit item. ActiveXObj is null when a
+            // startup error stopped before the service check.
+            if (App.ActiveXObj != null && !App.ActiveXObj.USB.Optimize)
             {
                 App.ActiveXObj.SYSTEM.SetMonitor(false);
             }

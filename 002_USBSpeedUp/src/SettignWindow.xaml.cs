@@ -26,8 +26,13 @@ namespace USB_Speed_Up
 
             // Setting IsChecked to true here raises the Checked handler; bRWWS is already true by
             // then, so nothing is added twice.
-            bRWWS = App.ActiveXObj.SYSTEM.GetRunWhenWindowsStart(Assembly.GetExecutingAssembly().GetName().Name);
-            ch_Run_In_Start.IsChecked = bRWWS;
+            // ActiveXObj stays null when startup stopped before the service check; the main window
+            // then only reports the error and closes.
+            if (App.ActiveXObj != null)
+            {
+                bRWWS = App.ActiveXObj.SYSTEM.GetRunWhenWindowsStart(Assembly.GetExecutingAssembly().GetName().Name);
+                ch_Run_In_Start.IsChecked = bRWWS;
+            }
         }
 
         private void bt_InfoClose_Click(object sender, RoutedEventArgs e)
