@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using ActiveXService;
 using SyvaNo.OverClock.ActiveX;
 using SyvaNo.OverClock.ActiveX.method;
 using Xunit;
@@ -71,7 +72,7 @@ namespace SyvaNo.OverClock.Tests
         {
             using (new StandIn())
             {
-                StandIn.SetPort(70000);
+                Service.RegisterPort(70000);
                 ActiveXObject activeX = new ActiveXObject();
                 Assert.Equal(XVersion.SupportType.Not_Find, activeX.IsSupport);
                 Assert.All(Support(activeX), Assert.False);
@@ -113,7 +114,7 @@ namespace SyvaNo.OverClock.Tests
 
                 using (StandIn newer = new StandIn("2.0.0", false))
                 {
-                    StandIn.SetPort(newer.Port);
+                    Service.RegisterPort(newer.Port);
                     Assert.True(StandIn.WaitFor(() => !activeX.Debug.bSpport));
                     Assert.Equal(XVersion.SupportType.HIGHER, activeX.IsSupport);
                     Assert.All(Ports(activeX), port => Assert.Equal(newer.Port, port));
@@ -125,7 +126,7 @@ namespace SyvaNo.OverClock.Tests
                     Assert.Equal(0.0, activeX.CPU.CpuInfos.cpu_usage);
                     Assert.Equal(0u, activeX.Debug.TiggerStates.cpu_bclk);
 
-                    StandIn.SetPort(standIn.Port);
+                    Service.RegisterPort(standIn.Port);
                     Assert.True(StandIn.WaitFor(() => activeX.Debug.bSpport));
                     Assert.Equal(XVersion.SupportType.Supported, activeX.IsSupport);
                     Assert.All(Support(activeX), Assert.True);
@@ -140,14 +141,14 @@ namespace SyvaNo.OverClock.Tests
             {
                 foreach (int port in new[] { 8080, 65536, -1 })
                 {
-                    StandIn.SetPort(port);
+                    Service.RegisterPort(port);
                     Thread.Sleep(600);
                     Assert.All(Ports(activeX), p => Assert.Equal(standIn.Port, p));
                     Assert.Equal(XVersion.SupportType.Supported, activeX.IsSupport);
                 }
 
                 activeX.Release();
-                StandIn.SetPort(StandIn.FreePort());
+                Service.RegisterPort(StandIn.FreePort());
                 Thread.Sleep(600);
                 Assert.All(Ports(activeX), p => Assert.Equal(standIn.Port, p));
             });

@@ -29,7 +29,7 @@ namespace SyvaNo.OverClock.Tests
             Service.State.version = version;
             Port = FreePort();
             Service.Start(Port);
-            if (register) SetPort(Port);
+            if (register) Service.RegisterPort(Port);
         }
 
         public string this[string flag]
@@ -47,11 +47,6 @@ namespace SyvaNo.OverClock.Tests
             return port;
         }
 
-        public static void SetPort(int port)
-        {
-            Registry.SetValue(KeyName, "PortNumber", port, RegistryValueKind.DWord);
-        }
-
         /// <summary>Waits up to five seconds for the condition, as the registry watch polls.</summary>
         public static bool WaitFor(Func<bool> condition)
         {
@@ -62,7 +57,7 @@ namespace SyvaNo.OverClock.Tests
         public void Dispose()
         {
             Service.Stop();
-            if (oldPort != null) Registry.SetValue(KeyName, "PortNumber", oldPort, RegistryValueKind.DWord);
+            if (oldPort != null) Service.RegisterPort((int)oldPort);
             else using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MSI\\ActiveX_Service", true)) key.DeleteValue("PortNumber", false);
         }
     }
