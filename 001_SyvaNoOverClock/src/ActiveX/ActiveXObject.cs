@@ -33,9 +33,8 @@ namespace SyvaNo.OverClock.ActiveX
 
         public ActiveXObject()
         {
-            // A missing value gives -1, but a missing key makes GetValue return null, which
-            // Convert.ToInt32 turns into 0, so that case passes the range check.
-            int num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1));
+            // A missing value gives -1, and so does a missing key, for which GetValue returns null.
+            int num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1) ?? -1);
             if (num < 0 || num > 65535)
             {
                 this.IsSupport = XVersion.SupportType.Not_Find;
@@ -103,7 +102,7 @@ namespace SyvaNo.OverClock.ActiveX
         private void PortNumberWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
             int num = 0;
-            num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1));
+            num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1) ?? -1);
             // A rejected port, 8080 included, leaves every client on its old port and IsSupport
             // unchanged, and the flags below are still re-applied from IsSupport.
             if (num >= 0 && num <= 65535 && num != 8080)

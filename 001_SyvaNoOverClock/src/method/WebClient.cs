@@ -69,6 +69,8 @@ namespace SyvaNo.OverClock.method
 
 			// Only WebException is caught; any other exception from the request reaches the
 			// caller.
+			// The response is closed on every path, so a failed read leaves no connection open.
+			WebResponse wRea = null;
 			try
 			{
 				//create request
@@ -87,7 +89,7 @@ namespace SyvaNo.OverClock.method
 				dataStream.Write(byteArray, 0, byteArray.Length);
 				dataStream.Close();
 				//get response
-				WebResponse wRea = wReq.GetResponse();
+				wRea = wReq.GetResponse();
 				dataStream = wRea.GetResponseStream();
 				StreamReader reader = new StreamReader(dataStream);
 				string sResponse = reader.ReadToEnd();
@@ -105,6 +107,7 @@ namespace SyvaNo.OverClock.method
 			}
 			catch (WebException wEx)
 			{
+				if (wEx.Response != null) wEx.Response.Close();
 				switch (wEx.Status)
 				{
 					case WebExceptionStatus.CacheEntryNotFound:
@@ -174,6 +177,10 @@ namespace SyvaNo.OverClock.method
 						break;
 				}
 
+			}
+			finally
+			{
+				if (wRea != null) wRea.Close();
 			}
 
             
