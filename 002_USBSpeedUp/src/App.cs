@@ -96,6 +96,7 @@ namespace USB_Speed_Up
                 // The exception text is shown before shutdown is requested.
                 MessageBox.Show(ex.Message, _sAppTitleName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 Shutdown();
+                return;
             }
 
 

@@ -297,7 +297,6 @@ namespace USB_Speed_Up
 
             GetSMBIOSData();
             bool flag = false;
-            flag = true;
 
             int i, j;
             // Model strings match by case-insensitive substring. With the board "7A34_1.0", a

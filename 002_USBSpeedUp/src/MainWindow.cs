@@ -71,7 +71,6 @@ namespace USB_Speed_Up
                 notifyIcon = new System.Windows.Forms.NotifyIcon();
                 notifyIcon.BalloonTipText = App.sAppTitleName;
                 notifyIcon.Text = App.sAppTitleName;
-                notifyIcon.ShowBalloonTip(1000);
 
                 System.IO.Stream iconStream = Application.GetResourceStream(new Uri(((string)FindResource("Str_Icon_Path")))).Stream;
                 notifyIcon.Icon = new System.Drawing.Icon(iconStream);
@@ -95,6 +94,8 @@ namespace USB_Speed_Up
 
                 notifyIcon.ContextMenu = cm;
                 notifyIcon.Visible = true;
+                // A balloon tip shows only once the icon is visible.
+                notifyIcon.ShowBalloonTip(1000);
                 notifyIcon.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon_MouseDouble_Click);
                 // The message hook needs a window handle, which exists from SourceInitialized on.
                 SourceInitialized += MainWindow_SourceInitialized;
@@ -701,6 +702,10 @@ namespace USB_Speed_Up
             }
 
             if (notifyIcon != null) notifyIcon.Dispose();
+            // The polling timer and the static display handler would keep running and keep this
+            // window referenced.
+            if (AppTimer != null) AppTimer.Dispose();
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
 
             info.Close();
             setting.Close();
