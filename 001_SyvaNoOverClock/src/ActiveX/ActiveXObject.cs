@@ -101,8 +101,7 @@ namespace SyvaNo.OverClock.ActiveX
         /// </summary>
         private void PortNumberWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            int num = 0;
-            num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1) ?? -1);
+            int num = Convert.ToInt32(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\MSI\\ActiveX_Service", "PortNumber", -1) ?? -1);
             // A rejected port, 8080 included, leaves every client on its old port and IsSupport
             // unchanged, and the flags below are still re-applied from IsSupport.
             if (num >= 0 && num <= 65535 && num != 8080)
@@ -119,7 +118,6 @@ namespace SyvaNo.OverClock.ActiveX
             }
             if (this.IsSupport == XVersion.SupportType.Supported)
             {
-                this.IsSupport = XVersion.SupportType.Supported;
                 this.CPU.bSpport = true;
                 this.USB.bSpport = true;
                 this.DISK.bSpport = true;
