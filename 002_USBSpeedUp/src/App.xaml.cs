@@ -120,7 +120,7 @@ namespace USB_Speed_Up
         public readonly static string sAppTitleName = ((AssemblyTitleAttribute)(Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyTitleAttribute), true)[0])).Title;
         public readonly static string sAppVersion = Assembly.GetEntryAssembly().GetName().Version.Major.ToString() + "." + Assembly.GetEntryAssembly().GetName().Version.Minor.ToString() + "." + Assembly.GetEntryAssembly().GetName().Version.Build.ToString() + "." + Assembly.GetEntryAssembly().GetName().Version.Revision.ToString().PadLeft(2, '0');
         /// <summary>
-        /// Stays 0 if GetOSVerison matches no branch, which the range check below rejects.
+        /// Stays 0 if GetOSVersion matches no branch, which the range check below rejects.
         /// </summary>
         private static OperatingSystemCode iOsVersion = (OperatingSystemCode)0;
         private static string sOsVersion = "";
@@ -279,7 +279,7 @@ namespace USB_Speed_Up
                 return;
             }
 
-            GetOSVerison();
+            GetOSVersion();
             // Only set when GetVersionEx itself fails.
             if(iStartupError != ErrorCode.PELRAVEL_ERR_NOTHING)
             {
@@ -369,7 +369,7 @@ namespace USB_Speed_Up
             }
         }
         
-        private void GetOSVerison()
+        private void GetOSVersion()
         {
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
             OperatingSystem os = Environment.OSVersion;

@@ -199,7 +199,7 @@ namespace USB_Speed_Up
                         // Add a new Storage Device.
                         tempUSBStorageInfo.Add(App.ActiveXObj.USB.Storages.ElementAt(i));
                         UC_List_USB_Device device = new UC_List_USB_Device();
-                        device.tk_Devcie_Name.Text = App.ActiveXObj.USB.Storages.ElementAt(i).name;
+                        device.tk_Device_Name.Text = App.ActiveXObj.USB.Storages.ElementAt(i).name;
                         Cv_Application_Childs.Children.Add(device);
                     }
                 }
@@ -208,8 +208,8 @@ namespace USB_Speed_Up
                 // drives sit at 0, 46 and 92, and the height becomes 138.
                 for (int i = 0; i < Cv_Application_Childs.Children.Count; i++)
                 {
-                    ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).tk_Devcie_Read_Speed.Text = UnitConvert(tempUSBStorageInfo.ElementAt(i).read);
-                    ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).tk_Devcie_Write_Speed.Text = UnitConvert(tempUSBStorageInfo.ElementAt(i).write);
+                    ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).tk_Device_Read_Speed.Text = UnitConvert(tempUSBStorageInfo.ElementAt(i).read);
+                    ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).tk_Device_Write_Speed.Text = UnitConvert(tempUSBStorageInfo.ElementAt(i).write);
                     ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).Margin = new Thickness(0, 46 * i, 0, 0);
                     ((UC_List_USB_Device)Cv_Application_Childs.Children[i]).Visibility = System.Windows.Visibility.Visible;
                 }
@@ -433,13 +433,13 @@ namespace USB_Speed_Up
             }
         }
         //*********************************************************************************************
-        //  Name        : bt_Minimun_Click(Event Handler)
-        //  Description : Operate when user select "Minimun" button. 
+        //  Name        : bt_Minimize_Click(Event Handler)
+        //  Description : Operate when user select "Minimize" button. 
         //  INPUT       : object sender : 
         //              : RoutedEventArgs e   : RoutedEventArgs(from MSDN)
         //  OUTPUT      : void
         //*********************************************************************************************
-        private void bt_Minimun_Click(object sender, RoutedEventArgs e)
+        private void bt_Minimize_Click(object sender, RoutedEventArgs e)
         {
             // Minimizing raises StateChanged, which hides this window and its companions to the
             // tray.
