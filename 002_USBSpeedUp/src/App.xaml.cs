@@ -154,7 +154,7 @@ namespace USB_Speed_Up
                 // Succeeds only if another instance already owns the name. That instance is asked
                 // to show itself, then this process exits.
                 _mutex = Mutex.OpenExisting(sAppTitleName);
-                App.PostMessage((IntPtr)HWND_BROADCAST, WM_SHOWAPP, (IntPtr)0, (IntPtr)0);
+                App.PostMessage((IntPtr)HWND_BROADCAST, WM_SHOWAPP, IntPtr.Zero, IntPtr.Zero);
 
                 Environment.Exit(0);
             }

@@ -151,10 +151,10 @@ namespace USB_Speed_Up
             // The hardware refresh runs on the timer thread. Dispatcher.Invoke is synchronous, so
             // the tick waits until the UI has been updated.
             App.ActiveXObj.USB.Update(SyvaNo.OverClock.ActiveX.method.XUSB.UpdateType.UPDATE_TYPE_STORAGE);
-            this.Dispatcher.Invoke(DispatcherPriority.Normal, new TimerDispatcherDelegate(this.UpdateGraphicPathUI));
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, new TimerDispatcherDelegate(this.UpdateUSBDeviceList));
         }
 
-        private void UpdateGraphicPathUI()
+        private void UpdateUSBDeviceList()
         {
             lock (locker)
             {
@@ -638,16 +638,16 @@ namespace USB_Speed_Up
             App.GetResolutionAndDpi(this);
 
             // Update MainWindow scaling.
-            MainViewBox.Width = ((double)App.MainWindowViewSize.Width * App.dScaling);
-            MainViewBox.Height = ((double)App.MainWindowViewSize.Height * App.dScaling);
+            MainViewBox.Width = App.MainWindowViewSize.Width * App.dScaling;
+            MainViewBox.Height = App.MainWindowViewSize.Height * App.dScaling;
 
             // Set Main Window position.
             Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / App.dDPI) - MainViewBox.Width;
             Top = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height / App.dDPI) - MainViewBox.Height;
 
             // Update InfoWindow scaling.
-            info.InfoViewBox.Width = ((double)App.InfoWindowViewSize.Width * App.dScaling);
-            info.InfoViewBox.Height = ((double)App.InfoWindowViewSize.Height * App.dScaling);
+            info.InfoViewBox.Width = App.InfoWindowViewSize.Width * App.dScaling;
+            info.InfoViewBox.Height = App.InfoWindowViewSize.Height * App.dScaling;
 
             // The companion windows are centred over the main window. For example, a main width of
             // 480 and an info width of 400 give an offset of 40.
@@ -655,8 +655,8 @@ namespace USB_Speed_Up
             info.Top = Top + ((MainViewBox.Height - info.InfoViewBox.Height) / 2.0);
 
             // Update SettingWindow scaling.
-            setting.SettingViewBox.Width = ((double)App.SettingWindowViewSize.Width * App.dScaling);
-            setting.SettingViewBox.Height = ((double)App.SettingWindowViewSize.Height * App.dScaling);
+            setting.SettingViewBox.Width = App.SettingWindowViewSize.Width * App.dScaling;
+            setting.SettingViewBox.Height = App.SettingWindowViewSize.Height * App.dScaling;
 
             setting.Left = Left + ((MainViewBox.Width - setting.SettingViewBox.Width) / 2.0);
             setting.Top = Top + ((MainViewBox.Height - setting.SettingViewBox.Height) / 2.0);
